@@ -111,6 +111,7 @@ namespace System.Art.Controls
 			set
 			{
 				fEnabled = value;
+				base.Enabled = value;
 				if (fEnabled)
 					fState = "Enabled";
 				else
