@@ -21,7 +21,7 @@ namespace SharpVectors.Dom.Svg
 
 	public class SvgLength
 	{
-		// Pixels in one of each absolute CSS unit, at 96 px to the inch.
+		// Pixels in one of each absolute CSS unit, at 96 px to the inch; relative units (%, em, ex) are not known here.
 		private static readonly Dictionary<string, double> PixelsPerUnit = new Dictionary<string, double>
 		{
 			{ "", 1 }, { "px", 1 }, { "pt", 96.0 / 72 }, { "pc", 16 }, { "in", 96 }, { "cm", 96 / 2.54 }, { "mm", 96 / 25.4 }
