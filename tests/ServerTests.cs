@@ -71,7 +71,7 @@ namespace System.Art.Tests
 			return Attribute(fClient.DownloadString(fRoot + "Default.aspx"), "<input type=\"image\"", "src");
 		}
 
-		private Bitmap Image(string address, string contentType)
+		private Bitmap DownloadImage(string address, string contentType)
 		{
 			byte[] image = fClient.DownloadData(new Uri(new Uri(fRoot), address));
 			Assert.Equal(contentType, fClient.ResponseHeaders[HttpResponseHeader.ContentType]);
@@ -117,7 +117,7 @@ namespace System.Art.Tests
 		public void HandlerDrawsTheButtonAsPng()
 		{
 			string png = ExampleButtonSource().Replace("ImageType=JPG", "ImageType=PNG");
-			using (Bitmap image = Image(png, "image/png"))
+			using (Bitmap image = DownloadImage(png, "image/png"))
 			{
 				Assert.Equal(new Size(50, 26), image.Size);
 				Assert.Equal(Color.FromArgb(0x33, 0x66, 0xcc), image.GetPixel(2, 2));
@@ -130,14 +130,14 @@ namespace System.Art.Tests
 		[Fact]
 		public void HandlerDrawsJpeg()
 		{
-			Image(ExampleButtonSource(), "image/jpeg").Dispose();
+			DownloadImage(ExampleButtonSource(), "image/jpeg").Dispose();
 		}
 
 		[Fact]
 		public void HandlerDrawsTheLabelOnItsBackColour()
 		{
 			string label = Attribute(fClient.DownloadString(fRoot + "Default.aspx"), "<img ", "src");
-			using (Bitmap image = Image(Regex.Replace(label, "BackColorA=.*", "BackColorA=255&BackColorR=0&BackColorG=128&BackColorB=0"), "image/png"))
+			using (Bitmap image = DownloadImage(Regex.Replace(label, "BackColorA=.*", "BackColorA=255&BackColorR=0&BackColorG=128&BackColorB=0"), "image/png"))
 			{
 				Assert.Equal(new Size(60, 14), image.Size);
 				Assert.Equal(Color.FromArgb(0, 128, 0), image.GetPixel(59, 0));
