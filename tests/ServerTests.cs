@@ -51,6 +51,7 @@ namespace System.Art.Tests
 
 	public class ServerTests : IClassFixture<ArtServer>
 	{
+		private const string ImageInput = "<input type=\"image\"";
 		private readonly string fRoot;
 		private readonly WebClient fClient = new WebClient();
 
@@ -68,7 +69,12 @@ namespace System.Art.Tests
 
 		private string ExampleButtonSource()
 		{
-			return Attribute(fClient.DownloadString(fRoot + "Default.aspx"), "<input type=\"image\"", "src");
+			return Attribute(fClient.DownloadString(fRoot + "Default.aspx"), ImageInput, "src");
+		}
+
+		private string ExampleLabelSource()
+		{
+			return Attribute(fClient.DownloadString(fRoot + "Default.aspx"), "<img ", "src");
 		}
 
 		private Bitmap DownloadImage(string address, string contentType)
@@ -82,19 +88,19 @@ namespace System.Art.Tests
 		public void ExampleButtonRollsOverAndConfirms()
 		{
 			string page = fClient.DownloadString(fRoot + "Default.aspx");
-			string src = Attribute(page, "<input type=\"image\"", "src");
+			string src = Attribute(page, ImageInput, "src");
 
 			Assert.StartsWith("/artforms/ArtDealer.ashx?Id=Save&Text=Save&", src);
 			Assert.Contains("&Style=Enabled&", src);
-			Assert.Equal("this.src='" + src + "';", Attribute(page, "<input type=\"image\"", "onMouseOut"));
-			Assert.Equal("this.src='" + src.Replace("Style=Enabled", "Style=Highlight") + "';", Attribute(page, "<input type=\"image\"", "onMouseOver"));
-			Assert.Equal("return confirm('Save \\'all\\' changes?');", Attribute(page, "<input type=\"image\"", "onClick"));
+			Assert.Equal("this.src='" + src + "';", Attribute(page, ImageInput, "onMouseOut"));
+			Assert.Equal("this.src='" + src.Replace("Style=Enabled", "Style=Highlight") + "';", Attribute(page, ImageInput, "onMouseOver"));
+			Assert.Equal("return confirm('Save \\'all\\' changes?');", Attribute(page, ImageInput, "onClick"));
 		}
 
 		[Fact]
 		public void ExampleLabelPointsAtTheHandler()
 		{
-			string src = Attribute(fClient.DownloadString(fRoot + "Default.aspx"), "<img ", "src");
+			string src = ExampleLabelSource();
 
 			Assert.StartsWith("/artforms/ArtDealer.ashx?Id=Title&Text=Hello&", src);
 			Assert.Contains("&Type=Label&", src);
@@ -136,8 +142,7 @@ namespace System.Art.Tests
 		[Fact]
 		public void HandlerDrawsTheLabelOnItsBackColour()
 		{
-			string label = Attribute(fClient.DownloadString(fRoot + "Default.aspx"), "<img ", "src");
-			using (Bitmap image = DownloadImage(Regex.Replace(label, "BackColorA=.*", "BackColorA=255&BackColorR=0&BackColorG=128&BackColorB=0"), "image/png"))
+			using (Bitmap image = DownloadImage(Regex.Replace(ExampleLabelSource(), "BackColorA=.*", "BackColorA=255&BackColorR=0&BackColorG=128&BackColorB=0"), "image/png"))
 			{
 				Assert.Equal(new Size(60, 14), image.Size);
 				Assert.Equal(Color.FromArgb(0, 128, 0), image.GetPixel(59, 0));
