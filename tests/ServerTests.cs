@@ -134,6 +134,15 @@ namespace System.Art.Tests
 		}
 
 		[Fact]
+		public void HandlerFailsWithoutShowingWhy()
+		{
+			WebException failure = Assert.Throws<WebException>(() => fClient.DownloadString(fRoot + "ArtDealer.ashx?Type=Button&Text=a&Height=26px"));
+			HttpWebResponse response = (HttpWebResponse)failure.Response;
+			Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+			Assert.DoesNotContain("Exception", new StreamReader(response.GetResponseStream()).ReadToEnd());
+		}
+
+		[Fact]
 		public void HandlerDrawsJpeg()
 		{
 			DownloadImage(ExampleButtonSource(), "image/jpeg").Dispose();

@@ -235,7 +235,7 @@ namespace System.Art.Controls
 		{
 			if ((AllowRollover) && (this.Enabled))
 			{
-				Attributes["onMouseOut"]  = "this.src='" + base.ImageUrl + "';";
+				Attributes["onMouseOut"]  = "this.src='" + this.ImageUrl + "';";
 				fState = "Highlight";
 				Attributes["onMouseOver"] = "this.src='/artforms/ArtDealer.ashx?" + FormatObject() + "';";
 				if ((Confirmation != null) && (Confirmation != ""))

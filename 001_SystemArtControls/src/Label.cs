@@ -103,6 +103,7 @@ namespace System.Art.Controls
 		#region Events
 		protected override void  OnPreRender(EventArgs e)
 		{
+			base.OnPreRender(e);
         }
 
 

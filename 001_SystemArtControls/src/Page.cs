@@ -133,8 +133,12 @@ namespace System.Art.Controls
 			}
 			catch
 			{
-				Cache[uri.GetLeftPart(UriPartial.Path)] = null;
-				return null;
+				Cache.Remove(uri.GetLeftPart(UriPartial.Path));
+				throw;
+			}
+			finally
+			{
+				webResp.Close();
 			}
 		}
 

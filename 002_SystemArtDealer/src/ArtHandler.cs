@@ -90,11 +90,14 @@ namespace System.Art.Dealer {
 				gr = new GdiRenderer(window, GetArgbValue(context));
 				bmp = (Bitmap)gr.Render();
 				WriteOutput(bmp, ref ms, format);
+				bmp.Dispose();
 				context.Response.BinaryWrite(ms.ToArray());
 				context.Response.Cache.SetCacheability(HttpCacheability.Server);
 				context.Response.Cache.VaryByParams["*"] = true;
-			} catch (Exception ex) {
-				context.Response.Write(ex.ToString());
+			} catch (Exception) {
+				context.Response.StatusCode = 500;
+				context.Response.ContentType = "text/plain";
+				context.Response.Write("The image could not be drawn.");
 			}
 		}
 
