@@ -25,7 +25,7 @@ namespace System.Art.Tests
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 
-			string start = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_SystemArtDealer/start");
+			string start = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../System.Art.Dealer/start");
 			fServer = Process.Start(new ProcessStartInfo("timeout", "900 " + start + " " + port) { UseShellExecute = false });
 			Root = "http://127.0.0.1:" + port + "/artforms/";
 			for (int tries = 0; ; tries++)
