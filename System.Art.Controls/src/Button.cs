@@ -237,7 +237,7 @@ namespace System.Art.Controls
 			{
 				Attributes["onMouseOut"]  = "this.src='" + this.ImageUrl + "';";
 				fState = "Highlight";
-				Attributes["onMouseOver"] = "this.src='/artforms/ArtDealer.ashx?" + FormatObject() + "';";
+				Attributes["onMouseOver"] = "this.src='" + IMAGE_HANDLER + FormatObject() + "';";
 				if ((Confirmation != null) && (Confirmation != ""))
 				{
 					string escapedConfirmation = Confirmation.Replace("\\", "\\\\").Replace("'", "\\'");
