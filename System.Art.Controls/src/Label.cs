@@ -40,9 +40,9 @@ namespace System.Art.Controls
 		
 		private string  FormatObject()
 		{
-			string tWidth, tHeight, tID;
+			string tWidth, tHeight, tText;
 			
-			tID=this.Text;
+			tText=this.Text;
 			string tFontName=this.Font.Name;
 			string tFontSize=this.Font.Size.ToString();
 			
@@ -57,9 +57,9 @@ namespace System.Art.Controls
             }
             
 			// When Text is null, UniqueID is drawn instead and also sets the default width.
-			if (tID==null)
+			if (tText==null)
 			{
-				tID=this.UniqueID;
+				tText=this.UniqueID;
 			}
 			
 			// WIDTH: set to length of text
@@ -67,7 +67,7 @@ namespace System.Art.Controls
 			{
 				// Default width allows 10 per character plus 10 of margin, so a 5-character text
 				// gives "60". Width.ToString() is empty only when no width was set.
-				tWidth= (((int) tID.Length*10)+10).ToString();
+				tWidth= ((tText.Length*10)+10).ToString();
 			}
 			else
 			{
@@ -85,12 +85,8 @@ namespace System.Art.Controls
 			}
             			
             
-			string tAttributes;
 			// Only Text is URL-encoded; the other values go into the query string as they are.
-			tAttributes="Id="+ this.UniqueID + "&Text=" +System.Web.HttpUtility.UrlEncode(tID)+ "&Height=" +tHeight +"&Width=" +tWidth + "&Type=Label&ImageType="+this.fFormat.ToString()+"&FontName="+tFontName+"&FontSize="+tFontSize+"&BackColor="+GetArgbString(this.BackColor);									
-			
-			
-			return  tAttributes;
+			return "Id="+ this.UniqueID + "&Text=" +System.Web.HttpUtility.UrlEncode(tText)+ "&Height=" +tHeight +"&Width=" +tWidth + "&Type=Label&ImageType="+this.fFormat.ToString()+"&FontName="+tFontName+"&FontSize="+tFontSize+"&BackColor="+GetArgbString(this.BackColor);
 		}
 		
 		private string GetArgbString(Color colorValue)
