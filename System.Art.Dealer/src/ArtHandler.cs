@@ -14,7 +14,7 @@ namespace System.Art.Dealer {
 		}
 
 		/// <summary>
-		/// parese ARGB value of FillColor
+		/// Parses the ARGB value of BackColor
 		/// </summary>
 		/// <param name="context">Current context</param>
 		/// <returns>A Color that represents a background color</returns>
@@ -28,7 +28,7 @@ namespace System.Art.Dealer {
 		}
 
 		/// <summary>
-		/// Determin image encoding
+		/// Determines the image encoder
 		/// </summary>
 		/// <param name="mimeType">Format mimeType</param>
 		/// <returns>An ImageCodecInfo</returns>
